@@ -1,6 +1,5 @@
 namespace handletiav14 {
     using Siemens.Engineering;
-    using Siemens.Engineering.Library.VersionControl;
     using System.Collections.Generic;
     using System.Windows;
 
