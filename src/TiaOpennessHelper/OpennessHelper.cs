@@ -29,10 +29,10 @@ namespace TiaOpennessHelper
         {
             foreach (DeviceItem item in device.DeviceItems)
             {
-                ISoftwareContainer softwareContainer = item.GetService<ISoftwareContainer>();
-                if (softwareContainer != null && softwareContainer.Software is PlcSoftware)
+                PlcSoftware plcSoftware = item.GetService<ISoftwareContainer>()?.Software as PlcSoftware;
+                if (plcSoftware != null)
                 {
-                    return (PlcSoftware)softwareContainer.Software;
+                    return plcSoftware;
                 }
             }
             return null;
