@@ -50,6 +50,7 @@ namespace handletiav14 {
                         m_fEnableDiag = true;
                     }
                 }
+                SoftwareKey.Close();
             }
         }
 
@@ -271,11 +272,14 @@ namespace handletiav14 {
             // Results are kept in static fields, so they are shared across all instances in the
             // process and the last conversion wins.
             m_ResultingXML = "";
+            m_unresolvabeleTypes = "";
+            m_unresolvableDatablocks = "";
+            m_unresolvedSymbols = "";
             try {
                 CParseTiaXMLV14 pV14 = new CParseTiaXMLV14();
                 m_ResultingXML = pV14.CreateOpcEditorXmlFromExportPath(ExportPath);
-                // The unresolved lists are copied only on success; after an exception they keep
-                // the previous run's values.
+                // The unresolved lists are copied only on success; after an exception they stay
+                // empty.
                 m_unresolvabeleTypes = pV14.m_unresolvabeleTypes;
                 m_unresolvableDatablocks = pV14.m_unresolvableDatablocks;
                 m_unresolvedSymbols = pV14.m_unresolvedSymbols;
@@ -311,9 +315,11 @@ namespace handletiav14 {
             // "Siemens.Engineering.Contract, Version=14.0.0.0, Culture=neutral, PublicKeyToken=d29ec89bac048f84, processorArchitecture=MSIL" 
             RegistryKey OurKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Siemens\\Automation\\_InstalledSW\\TIAP14\\TIA_Opns");
             if (OurKey == null || OurKey.GetValue("Path") == null) {
+                OurKey?.Close();
                 return null;
             }
             string PathString = OurKey.GetValue("Path").ToString();
+            OurKey.Close();
             // The registry path is concatenated directly, so it is expected to end with a
             // backslash.
             PathString += "PublicAPI\\V14";

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Linq;
+using System.Security;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
@@ -84,6 +85,7 @@ namespace handletiav14
                         m_fNoQuotationMarks = true;
                     }
                 }
+                rk.Close();
             }
         }
 
@@ -1356,8 +1358,8 @@ namespace handletiav14
 
         /// <summary>
         /// UDTs are read first, then FBs, then FCs, all into one list. Dependencies between them
-        /// are resolved later by the rounds in CalculateS7TypeOffsets. Any exception ends the scan
-        /// and keeps the types read so far.
+        /// are resolved later by the rounds in CalculateS7TypeOffsets. A file that throws is skipped
+        /// and the scan goes on.
         /// </summary>
         public int ParseS7Types(String ExportPath)
         {
@@ -1367,25 +1369,46 @@ namespace handletiav14
 
                 foreach (string file in files)
                 {
-                    if (IsFileOfRequestedType(file, "/Document/SW.Types.PlcStruct"))
+                    try
                     {
-                        ParseS7TypeFile(file, "/Document/SW.Types.PlcStruct");
+                        if (IsFileOfRequestedType(file, "/Document/SW.Types.PlcStruct"))
+                        {
+                            ParseS7TypeFile(file, "/Document/SW.Types.PlcStruct");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A file that cannot be read is skipped; the scan goes on.
                     }
                 }
 
                 foreach (string file in files)
                 {
-                    if (IsFileOfRequestedType(file, "/Document/SW.Blocks.FB"))
+                    try
                     {
-                        ParseS7TypeFile(file, "/Document/SW.Blocks.FB");
+                        if (IsFileOfRequestedType(file, "/Document/SW.Blocks.FB"))
+                        {
+                            ParseS7TypeFile(file, "/Document/SW.Blocks.FB");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A file that cannot be read is skipped; the scan goes on.
                     }
                 }
 
                 foreach (string file in files)
                 {
-                    if (IsFileOfRequestedType(file, "/Document/SW.Blocks.FC"))
+                    try
                     {
-                        ParseS7TypeFile(file, "/Document/SW.Blocks.FC");
+                        if (IsFileOfRequestedType(file, "/Document/SW.Blocks.FC"))
+                        {
+                            ParseS7TypeFile(file, "/Document/SW.Blocks.FC");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A file that cannot be read is skipped; the scan goes on.
                     }
                 }
             }
@@ -1441,8 +1464,7 @@ namespace handletiav14
             }
 
             XmlNode nodeNumber = nodesNumber.Item(0);
-            // A non-numeric Number throws, and ParseS7Datablocks then stops scanning the remaining
-            // files.
+            // A non-numeric Number throws, and ParseS7Datablocks then skips this file.
             actType.m_number = int.Parse(nodeNumber.InnerText);
 
             // --------------------------------------------------------------------
@@ -1505,8 +1527,8 @@ namespace handletiav14
             return 0;
         }
         /// <summary>
-        /// A file is tested as an instance DB only if it is not accepted as a global DB. Exceptions
-        /// end the scan; blocks already read stay in the list.
+        /// A file is tested as an instance DB only if it is not accepted as a global DB. A file
+        /// that throws is skipped and the scan goes on.
         /// </summary>
         public int ParseS7Datablocks(String ExportPath)
         {
@@ -1516,13 +1538,20 @@ namespace handletiav14
 
                 foreach (string file in files)
                 {
-                    if (IsFileOfRequestedType(file, "/Document/SW.Blocks.GlobalDB"))
+                    try
                     {
-                        ParseS7DatablockFile(file, "/Document/SW.Blocks.GlobalDB");
+                        if (IsFileOfRequestedType(file, "/Document/SW.Blocks.GlobalDB"))
+                        {
+                            ParseS7DatablockFile(file, "/Document/SW.Blocks.GlobalDB");
+                        }
+                        else if (IsFileOfRequestedType(file, "/Document/SW.Blocks.InstanceDB"))
+                        {
+                            ParseS7DatablockFile(file, "/Document/SW.Blocks.InstanceDB");
+                        }
                     }
-                    else if (IsFileOfRequestedType(file, "/Document/SW.Blocks.InstanceDB"))
+                    catch (Exception)
                     {
-                        ParseS7DatablockFile(file, "/Document/SW.Blocks.InstanceDB");
+                        // A file that cannot be read is skipped; the scan goes on.
                     }
                 }
             }
@@ -1755,7 +1784,7 @@ namespace handletiav14
         }
 
         /// <summary>
-        /// Any exception ends the scan and keeps the tables read so far.
+        /// A file that throws is skipped and the scan goes on.
         /// </summary>
         public int ParseS7Symtab(String ExportPath)
         {
@@ -1765,9 +1794,16 @@ namespace handletiav14
 
                 foreach (string file in files)
                 {
-                    if (IsFileOfRequestedType(file, "/Document/SW.Tags.PlcTagTable"))
+                    try
                     {
-                        ParseS7SymtabFile(file, "/Document/SW.Tags.PlcTagTable");
+                        if (IsFileOfRequestedType(file, "/Document/SW.Tags.PlcTagTable"))
+                        {
+                            ParseS7SymtabFile(file, "/Document/SW.Tags.PlcTagTable");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A file that cannot be read is skipped; the scan goes on.
                     }
                 }
             }
@@ -2031,11 +2067,11 @@ namespace handletiav14
 
         /// <summary>
         /// Expects startIdx on a Struct entry followed by its members and matching EndStruct. It
-        /// renames that block to Name[0] and Name[0].member, then inserts iCount-1 further copies
-        /// right after it, named Name[1] through Name[iCount-1]. Returns the index just past the
-        /// last copy.
+        /// renames that block to Name[i] and Name[i].member with i the first of indexNames, then
+        /// inserts iCount-1 further copies right after it, named by the other indexNames. Returns
+        /// the index just past the last copy.
         /// </summary>
-        public int UnfoldArrayItems(s7type actType, int iCount, int startIdx, int elementLen)
+        public int UnfoldArrayItems(s7type actType, int iCount, int startIdx, int elementLen, List<String> indexNames)
         {
             // --------------------------------------------------------------
             // copy all elements of Ararray (until the final endstruct)
@@ -2069,14 +2105,14 @@ namespace handletiav14
                 arrayList.Add(copyS7Element(actType.m_elementlist[idx]));
                 if (fFirstRun)
                 {
-                    tempVarname = String.Format("{0}[{1}]", orgVarname, 0);
+                    tempVarname = String.Format("{0}[{1}]", orgVarname, indexNames[0]);
                 }
                 else
                 {
                     String compareStr = orgVarname + ".";
                     // "Drive.Speed" with orgVarname "Drive" becomes "Drive[0].Speed".
                     String suffixStr = RemoveFirst(actType.m_elementlist[idx].varname, compareStr);
-                    tempVarname = String.Format("{0}[{1}].{2}", orgVarname, 0, suffixStr);
+                    tempVarname = String.Format("{0}[{1}].{2}", orgVarname, indexNames[0], suffixStr);
                 }
 
                 actType.m_elementlist[idx].varname =  tempVarname;
@@ -2097,13 +2133,13 @@ namespace handletiav14
 
                     if (fFirstRun)
                     {
-                        tempVarname = String.Format("{0}[{1}]", orgVarname, iCounter);
+                        tempVarname = String.Format("{0}[{1}]", orgVarname, indexNames[iCounter]);
                     }
                     else
                     {
                         String compareStr = orgVarname + ".";
                         String suffixStr = RemoveFirst(actType.m_elementlist[idx].varname, compareStr);
-                        tempVarname = String.Format("{0}[{1}].{2}", orgVarname, iCounter, suffixStr);
+                        tempVarname = String.Format("{0}[{1}].{2}", orgVarname, indexNames[iCounter], suffixStr);
                     }
 
                     actType.m_elementlist[idx].varname = tempVarname;
@@ -2190,11 +2226,11 @@ namespace handletiav14
         }
 
         /// <summary>
-        /// "Array[0..2] of String[10]" at Name becomes Name[0], Name[1] and Name[2], each of type
-        /// "String[10]". Returns 0 when the type has no "] of ", which the caller treats as
-        /// failure.
+        /// "Array[1..3] of String[10]" at Name becomes Name[1], Name[2] and Name[3] (indexNames),
+        /// each of type "String[10]". Returns 0 when the type has no "] of ", which the caller
+        /// treats as failure.
         /// </summary>
-        public int UnfoldStringItems(s7type actType, int iCount, int startIdx, int elementLen)
+        public int UnfoldStringItems(s7type actType, int iCount, int startIdx, int elementLen, List<String> indexNames)
         {
             // --------------------------------------------------------------
             // copy all elements of Ararray
@@ -2212,7 +2248,7 @@ namespace handletiav14
             }
             String subDataType = orgDataType.Substring(ofs + 5);
 
-            String tempVarname = String.Format("{0}[{1}]", orgVarname, iMember);
+            String tempVarname = String.Format("{0}[{1}]", orgVarname, indexNames[iMember]);
 
             actType.m_elementlist[idx].varname = tempVarname;
             actType.m_elementlist[idx].datatype = subDataType;
@@ -2222,7 +2258,7 @@ namespace handletiav14
             for (iMember = 1; iMember < iCount; iMember++)
             {
                 actType.m_elementlist.Insert(idx, copyS7Element(copy));
-                tempVarname = String.Format("{0}[{1}]", orgVarname, iMember);
+                tempVarname = String.Format("{0}[{1}]", orgVarname, indexNames[iMember]);
                 actType.m_elementlist[idx].varname = tempVarname;
                 idx++;
             }
@@ -2423,6 +2459,7 @@ namespace handletiav14
                                     int iCount = 0, iCount2 = 0;
                                     int suffixcount = 0;
                                     int tokencount = 0;
+                                    IEnumerable<String> indexNames = new String[] { "" };
                                     String dataType = "";
                                     dataType = strSplitarray[1];
 
@@ -2450,6 +2487,12 @@ namespace handletiav14
 
                                         int tmpi = int.Parse(Left);
                                         int tmpi2 = int.Parse(Right);
+
+                                        // Unfolded items are named by their declared indices, the
+                                        // last dimension counting fastest: [1..2,0..1] gives 1,0
+                                        // 1,1 2,0 2,1. The names are made only when unfolding.
+                                        indexNames = indexNames.SelectMany(prefix => Enumerable.Range(tmpi, tmpi2 - tmpi + 1)
+                                            .Select(i => prefix + ((prefix == "") ? "" : ",") + i));
 
                                         // Item count of one dimension: 2..5 gives 4.
                                         int tmpi3 = tmpi2 - tmpi + 1;
@@ -2480,7 +2523,7 @@ namespace handletiav14
                                     // For an array of Struct, the first item's members are laid
                                     // out once to get the item size, which is rounded to 16 bits.
                                     // UnfoldArrayItems then repeats the member block for every
-                                    // item as Name[0], Name[1], and so on.
+                                    // item as Name[0], Name[1] for [0..1], by the declared indices.
                                     if (dataType == "Struct")
                                     {
                                         // Array of type "Struct" must fully unfold all members of type Struct
@@ -2506,7 +2549,7 @@ namespace handletiav14
                                         }
 
                                         // unwind array dimension
-                                        if (actIdx >= UnfoldArrayItems(actType, iCount, saveidx, iCount2))
+                                        if (actIdx >= UnfoldArrayItems(actType, iCount, saveidx, iCount2, indexNames.ToList()))
                                         {
                                             return 0;
                                         }
@@ -2529,14 +2572,14 @@ namespace handletiav14
                                         if (iCount2 >= 0)
                                         {
                                             // With ExpandArrays on, the entry becomes items
-                                            // Name[0], Name[1] and so on, each of type String[n],
+                                            // Name[i], i its declared index, each of type String[n],
                                             // which the caller then places one by one. With it
                                             // off, the entry stays one item carrying elements =
                                             // item count. Example: Array[0..2] of String[10] is 3
                                             // × 96 = 288 bits.
                                             if (m_fResolveArrays)
                                             {
-                                                if (actIdx >= UnfoldStringItems(actType, iCount, actIdx, iCount2))
+                                                if (actIdx >= UnfoldStringItems(actType, iCount, actIdx, iCount2, indexNames.ToList()))
                                                 {
                                                     return 0;
                                                 }
@@ -2572,7 +2615,7 @@ namespace handletiav14
                                                 }
 
                                                 // unwind array dimension
-                                                if (actIdx >= UnfoldArrayItems(actType, iCount, actIdx, iCount2))
+                                                if (actIdx >= UnfoldArrayItems(actType, iCount, actIdx, iCount2, indexNames.ToList()))
                                                 {
                                                     return 0;
                                                 }
@@ -3444,7 +3487,7 @@ namespace handletiav14
 
                 // A Struct in another area is skipped together with everything up to its matching
                 // EndStruct, and the loop repeats for consecutive foreign Structs. Elements whose
-                // address is null pass the area filter.
+                // address is null or empty (EndStruct entries) pass the area filter.
                 while ((actelement.address != null) && (actelement.datatype == "Struct") && (!actelement.address.StartsWith(ioArea)))
                 {
                     // remove complete struct, not of area requested
@@ -3471,7 +3514,7 @@ namespace handletiav14
                     actidx++;
                 }
 
-                if ((actelement.address != null) && (!actelement.address.StartsWith(ioArea)))
+                if (!String.IsNullOrEmpty(actelement.address) && (!actelement.address.StartsWith(ioArea)))
                 {
                     continue;
                 }
@@ -3495,7 +3538,7 @@ namespace handletiav14
                         skip3 = actelement.varname;
                     }
 
-                    xml += String.Format("<Struct Name=\"{0}\">\n", skip3);
+                    xml += String.Format("<Struct Name=\"{0}\">\n", SecurityElement.Escape(skip3));
                     xml += ReadIOLine(ioArea, ref actidx, type, skip2);
                 }
                 else if (actelement.datatype == "EndStruct")
@@ -3522,11 +3565,11 @@ namespace handletiav14
                     // appended: "M10.0[8]".
                     if (actelement.elements == 0)
                     {
-                        xml += String.Format("<Item Address=\"{0}\" CanonicalType=\"{1}\" DataLen=\"{2}\" IsActive=\"1\" Name=\"{3}\" NativeType=\"{4}\" ReadOnly=\"0\"/>\n", actelement.address, cantype, actelement.bytelen, lineitem, natype);
+                        xml += String.Format("<Item Address=\"{0}\" CanonicalType=\"{1}\" DataLen=\"{2}\" IsActive=\"1\" Name=\"{3}\" NativeType=\"{4}\" ReadOnly=\"0\"/>\n", actelement.address, cantype, actelement.bytelen, SecurityElement.Escape(lineitem), natype);
                     }
                     else
                     {
-                        xml += String.Format("<Item Address=\"{0}[{1}]\" CanonicalType=\"{2}\" DataLen=\"{3}\" IsActive=\"1\" Name=\"{4}\" NativeType=\"{5}\" ReadOnly=\"0\"/>\n", actelement.address, actelement.elements, cantype, actelement.bytelen, lineitem, natype);
+                        xml += String.Format("<Item Address=\"{0}[{1}]\" CanonicalType=\"{2}\" DataLen=\"{3}\" IsActive=\"1\" Name=\"{4}\" NativeType=\"{5}\" ReadOnly=\"0\"/>\n", actelement.address, actelement.elements, cantype, actelement.bytelen, SecurityElement.Escape(lineitem), natype);
                     }
                 }
             }
@@ -3604,7 +3647,7 @@ namespace handletiav14
 
                     if (iLevel > 0)
                     {
-                        xml += String.Format("<Struct Name=\"{0}\">\n", skip3);
+                        xml += String.Format("<Struct Name=\"{0}\">\n", SecurityElement.Escape(skip3));
                     }
                     iLevel++;
 
@@ -3638,11 +3681,11 @@ namespace handletiav14
 
                     if (actelement.elements == 0)
                     {
-                        xml += String.Format("<Item Address=\"{0}\" CanonicalType=\"{1}\" DataLen=\"{2}\" IsActive=\"1\" Name=\"{3}\" NativeType=\"{4}\" ReadOnly=\"0\"/>\n", actelement.address, cantype, actelement.bytelen, lineitem, natype);
+                        xml += String.Format("<Item Address=\"{0}\" CanonicalType=\"{1}\" DataLen=\"{2}\" IsActive=\"1\" Name=\"{3}\" NativeType=\"{4}\" ReadOnly=\"0\"/>\n", actelement.address, cantype, actelement.bytelen, SecurityElement.Escape(lineitem), natype);
                     }
                     else
                     {
-                        xml += String.Format("<Item Address=\"{0}[{1}]\" CanonicalType=\"{2}\" DataLen=\"{3}\" IsActive=\"1\" Name=\"{4}\" NativeType=\"{5}\" ReadOnly=\"0\"/>\n", actelement.address, actelement.elements, cantype, actelement.bytelen, lineitem, natype);
+                        xml += String.Format("<Item Address=\"{0}[{1}]\" CanonicalType=\"{2}\" DataLen=\"{3}\" IsActive=\"1\" Name=\"{4}\" NativeType=\"{5}\" ReadOnly=\"0\"/>\n", actelement.address, actelement.elements, cantype, actelement.bytelen, SecurityElement.Escape(lineitem), natype);
                     }
                 }
             }
@@ -3660,11 +3703,11 @@ namespace handletiav14
 
             if (!m_fNoQuotationMarks)
             {
-                xml = String.Format("<DB DBNr=\"DB {0}\" Name=\"&quot;{1}&quot;\">\n", type.m_number, type.m_name);
+                xml = String.Format("<DB DBNr=\"DB {0}\" Name=\"&quot;{1}&quot;\">\n", type.m_number, SecurityElement.Escape(type.m_name));
             }
             else
             {
-                xml = String.Format("<DB DBNr=\"DB {0}\" Name=\"{1}\">\n", type.m_number, type.m_name);
+                xml = String.Format("<DB DBNr=\"DB {0}\" Name=\"{1}\">\n", type.m_number, SecurityElement.Escape(type.m_name));
             }
 
             int idx = 0;

@@ -29,7 +29,14 @@ namespace handletiav14.Tests
             Assert.StartsWith("<plctags>"
                 + "<E>\n" + Item("E0.1", "VT_BOOL", 1, "Start", "BOOL") + "</E>\n"
                 + "<A>\n" + Item("A1.0", "VT_BOOL", 1, "Lamp", "BOOL") + "</A>\n"
-                + "<M>\n" + Item("MW10", "VT_I2", 2, "Level", "INT") + "</M>\n"
+                + "<M>\n"
+                // A tag of a built-in structure is closed before the next tag.
+                + "<Struct Name=\"Clock\">\n" + Item("M20.0", "VT_UI2", 2, "YEAR", "WORD")
+                + Item("M22.0", "VT_UI1", 1, "MONTH", "BYTE") + Item("M23.0", "VT_UI1", 1, "DAY", "BYTE")
+                + Item("M24.0", "VT_UI1", 1, "WEEKDAY", "BYTE") + Item("M25.0", "VT_UI1", 1, "HOUR", "BYTE")
+                + Item("M26.0", "VT_UI1", 1, "MINUTE", "BYTE") + Item("M27.0", "VT_UI1", 1, "SECOND", "BYTE")
+                + Item("M28.0", "VT_UI4", 4, "NANOSECOND", "DWORD") + "</Struct>\n"
+                + Item("MW10", "VT_I2", 2, "Level", "INT") + "</M>\n"
                 + "<T>\n" + Item("T3", "VT_UI2", 2, "Delay", "WORD") + "</T>\n"
                 + "<Z>\n" + Item("Z5", "VT_UI2", 2, "Pieces", "WORD") + "</Z>\n", xml);
             Assert.Contains("<DB DBNr=\"DB 1\" Name=\"&quot;Data&quot;\">\n"
