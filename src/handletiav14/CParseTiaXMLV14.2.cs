@@ -1120,7 +1120,7 @@ namespace handletiav14
                 return false;
             }
 
-            if ((RequestedType == "/Document/SW.Blocks.GlobalDB") || (RequestedType == "/Document/SW.Blocks.InstanceDB"))
+            if ((RequestedType == s7defs.DataBlock) || (RequestedType == s7defs.InstanceDB))
             {
                 // --------------------------------------------------------------------
                 // filter only standard DBs, no optimized ones
@@ -1371,9 +1371,9 @@ namespace handletiav14
                 {
                     try
                     {
-                        if (IsFileOfRequestedType(file, "/Document/SW.Types.PlcStruct"))
+                        if (IsFileOfRequestedType(file, s7defs.ControllerDatatype))
                         {
-                            ParseS7TypeFile(file, "/Document/SW.Types.PlcStruct");
+                            ParseS7TypeFile(file, s7defs.ControllerDatatype);
                         }
                     }
                     catch (Exception)
@@ -1386,9 +1386,9 @@ namespace handletiav14
                 {
                     try
                     {
-                        if (IsFileOfRequestedType(file, "/Document/SW.Blocks.FB"))
+                        if (IsFileOfRequestedType(file, s7defs.CodeBlock))
                         {
-                            ParseS7TypeFile(file, "/Document/SW.Blocks.FB");
+                            ParseS7TypeFile(file, s7defs.CodeBlock);
                         }
                     }
                     catch (Exception)
@@ -1401,9 +1401,9 @@ namespace handletiav14
                 {
                     try
                     {
-                        if (IsFileOfRequestedType(file, "/Document/SW.Blocks.FC"))
+                        if (IsFileOfRequestedType(file, s7defs.Function))
                         {
-                            ParseS7TypeFile(file, "/Document/SW.Blocks.FC");
+                            ParseS7TypeFile(file, s7defs.Function);
                         }
                     }
                     catch (Exception)
@@ -1540,13 +1540,13 @@ namespace handletiav14
                 {
                     try
                     {
-                        if (IsFileOfRequestedType(file, "/Document/SW.Blocks.GlobalDB"))
+                        if (IsFileOfRequestedType(file, s7defs.DataBlock))
                         {
-                            ParseS7DatablockFile(file, "/Document/SW.Blocks.GlobalDB");
+                            ParseS7DatablockFile(file, s7defs.DataBlock);
                         }
-                        else if (IsFileOfRequestedType(file, "/Document/SW.Blocks.InstanceDB"))
+                        else if (IsFileOfRequestedType(file, s7defs.InstanceDB))
                         {
-                            ParseS7DatablockFile(file, "/Document/SW.Blocks.InstanceDB");
+                            ParseS7DatablockFile(file, s7defs.InstanceDB);
                         }
                     }
                     catch (Exception)
@@ -1796,9 +1796,9 @@ namespace handletiav14
                 {
                     try
                     {
-                        if (IsFileOfRequestedType(file, "/Document/SW.Tags.PlcTagTable"))
+                        if (IsFileOfRequestedType(file, s7defs.ControllerTagTable))
                         {
-                            ParseS7SymtabFile(file, "/Document/SW.Tags.PlcTagTable");
+                            ParseS7SymtabFile(file, s7defs.ControllerTagTable);
                         }
                     }
                     catch (Exception)
