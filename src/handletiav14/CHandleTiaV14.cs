@@ -23,7 +23,7 @@ namespace handletiav14 {
         public Project m_Project;
         public bool m_fEnableDiag;
         public static string m_ResultingXML = "";
-        public static string m_unresolvabeleTypes = "";
+        public static string m_unresolvableTypes = "";
         public static string m_unresolvableDatablocks = "";
         public static string m_unresolvedSymbols = "";
         public static string m_LastTiaError = "";
@@ -272,7 +272,7 @@ namespace handletiav14 {
             // Results are kept in static fields, so they are shared across all instances in the
             // process and the last conversion wins.
             m_ResultingXML = "";
-            m_unresolvabeleTypes = "";
+            m_unresolvableTypes = "";
             m_unresolvableDatablocks = "";
             m_unresolvedSymbols = "";
             try {
@@ -280,7 +280,7 @@ namespace handletiav14 {
                 m_ResultingXML = pV14.CreateOpcEditorXmlFromExportPath(ExportPath);
                 // The unresolved lists are copied only on success; after an exception they stay
                 // empty.
-                m_unresolvabeleTypes = pV14.m_unresolvabeleTypes;
+                m_unresolvableTypes = pV14.m_unresolvableTypes;
                 m_unresolvableDatablocks = pV14.m_unresolvableDatablocks;
                 m_unresolvedSymbols = pV14.m_unresolvedSymbols;
             }
@@ -380,10 +380,10 @@ namespace handletiav14 {
         }
 
         public string GetUnresovledTypes() {
-            return m_unresolvabeleTypes;
+            return m_unresolvableTypes;
         }
         public int GetUnresovledTypesLength() {
-            return m_unresolvabeleTypes.Length;
+            return m_unresolvableTypes.Length;
         }
 
         public string GetUnresovledDatablocks() {

@@ -17,7 +17,7 @@ namespace handletiav14
         List<s7type> m_s7symtablist;
         List<string> m_Datatypes;
 
-        public string m_unresolvabeleTypes;
+        public string m_unresolvableTypes;
         public string m_unresolvableDatablocks;
         public string m_unresolvedSymbols;
 
@@ -38,7 +38,7 @@ namespace handletiav14
             AddBasicDatatypes();
             AddBasicStructures();
 
-            m_unresolvabeleTypes = "";
+            m_unresolvableTypes = "";
             m_unresolvableDatablocks = "";
             m_unresolvedSymbols = "";
 
@@ -1599,7 +1599,7 @@ namespace handletiav14
                 // Strips the leading '%' of an absolute address: "%I1.3" becomes "I1.3".
                 String s7addr = nodeInfo.InnerText.TrimStart(new char[] { '%' });
 
-                // The editor's areas are E, A, M, T and Z (see CreateOpcEditorXMLSegnent), so I, Q
+                // The editor's areas are E, A, M, T and Z (see CreateOpcEditorXMLSegment), so I, Q
                 // and C map onto E, A and Z: "I1.3" becomes "E1.3", "QW4" becomes "AW4", "C5"
                 // becomes "Z5".
                 if (s7addr[0] == 'I')
@@ -2074,7 +2074,7 @@ namespace handletiav14
         public int UnfoldArrayItems(s7type actType, int iCount, int startIdx, int elementLen, List<String> indexNames)
         {
             // --------------------------------------------------------------
-            // copy all elements of Ararray (until the final endstruct)
+            // copy all elements of Array (until the final endstruct)
             // --------------------------------------------------------------
 
             int idx = startIdx;
@@ -2233,7 +2233,7 @@ namespace handletiav14
         public int UnfoldStringItems(s7type actType, int iCount, int startIdx, int elementLen, List<String> indexNames)
         {
             // --------------------------------------------------------------
-            // copy all elements of Ararray
+            // copy all elements of Array
             // --------------------------------------------------------------
 
             int idx = startIdx;
@@ -2819,7 +2819,7 @@ namespace handletiav14
         /// The first round sizes every type. Further rounds, at most as many as there are types,
         /// retry the unresolved ones until none is left. A chain of n dependent types needs at most
         /// n rounds. Types that stay unresolved, such as unknown or circular references, are listed
-        /// in m_unresolvabeleTypes as "&lt;A&gt;&lt;B&gt;".
+        /// in m_unresolvableTypes as "&lt;A&gt;&lt;B&gt;".
         /// </summary>
         public int CalculateS7TypeOffsets()
         {
@@ -2827,7 +2827,7 @@ namespace handletiav14
             bool fResolved = false;
             int loopCount = m_s7typelist.Count;
 
-          m_unresolvabeleTypes = "";
+          m_unresolvableTypes = "";
 
             if (loopCount == 0)
             {
@@ -2895,7 +2895,7 @@ namespace handletiav14
             {
                 if (!type.m_fResolved)
                 {
-                    m_unresolvabeleTypes += "<" + type.m_name + ">";
+                    m_unresolvableTypes += "<" + type.m_name + ">";
                 }
             }
 
@@ -3491,17 +3491,17 @@ namespace handletiav14
                 while ((actelement.address != null) && (actelement.datatype == "Struct") && (!actelement.address.StartsWith(ioArea)))
                 {
                     // remove complete struct, not of area requested
-                    int structstkeack = 1;
-                    while (structstkeack > 0)
+                    int structstack = 1;
+                    while (structstack > 0)
                     {
                         actelement = type.m_elementlist[actidx];
                         if (actelement.datatype == "Struct")
                         {
-                            structstkeack++;
+                            structstack++;
                         }
                         if (actelement.datatype == "EndStruct")
                         {
-                            structstkeack--;
+                            structstack--;
                         }
 
                         actidx++;
@@ -3728,7 +3728,7 @@ namespace handletiav14
         /// Emits the global areas in the order E, A, M, T, Z, then every resolved DB; unresolved
         /// DBs are left out.
         /// </summary>
-        public String   CreateOpcEditorXMLSegnent()
+        public String   CreateOpcEditorXMLSegment()
         {
             String xml = "";
 
@@ -3799,7 +3799,7 @@ namespace handletiav14
                 ParseS7Symtab(ExportPath);
                 CalculateS7SymtabOffsets();
 
-                xmlresult += CreateOpcEditorXMLSegnent();
+                xmlresult += CreateOpcEditorXMLSegment();
 
                 xmlresult += "</plctags>";
             }
