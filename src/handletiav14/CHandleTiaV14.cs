@@ -101,10 +101,10 @@ namespace handletiav14 {
                     // The error text is taken from the exception string as the second and third
                     // blocks separated by blank lines; if that layout is not found, Substring
                     // throws and the error is left empty.
-                    string temp = szFullError.Substring(szFullError.IndexOf(("\r\n\r\n")) + 4);
-                    string szError1 = temp.Substring(0, temp.IndexOf(("\r\n\r\n")));
-                    string szTemp = temp.Substring(temp.IndexOf(("\r\n\r\n")) + 4);
-                    string szError2 = szTemp.Substring(0, szTemp.IndexOf(("\r\n")));
+                    string temp = szFullError.Substring(szFullError.IndexOf("\r\n\r\n") + 4);
+                    string szError1 = temp.Substring(0, temp.IndexOf("\r\n\r\n"));
+                    string szTemp = temp.Substring(temp.IndexOf("\r\n\r\n") + 4);
+                    string szError2 = szTemp.Substring(0, szTemp.IndexOf("\r\n"));
 
                     m_LastTiaError = szError1 + "\r\n" + szError2;
                 }
@@ -150,7 +150,7 @@ namespace handletiav14 {
                         else {
                             ISoftwareContainer myIsoftwarecontainer = item.GetService<ISoftwareContainer>();
                             if (myIsoftwarecontainer != null) {
-                                string szOneStation = "<" + item.Name.ToString() + ">";
+                                string szOneStation = "<" + item.Name + ">";
                                 szStationNames += szOneStation;
                             }
                         }
@@ -178,7 +178,7 @@ namespace handletiav14 {
                         else {
                             ISoftwareContainer myIsoftwarecontainer = item.GetService<ISoftwareContainer>();
                             if (myIsoftwarecontainer != null) {
-                                string szOneStation = "<" + item.Name.ToString() + ">";
+                                string szOneStation = "<" + item.Name + ">";
                                 szStationNames += szOneStation;
                             }
                         }
@@ -215,7 +215,7 @@ namespace handletiav14 {
                         else {
                             ISoftwareContainer myIsoftwarecontainer = item.GetService<ISoftwareContainer>();
                             if (myIsoftwarecontainer != null) {
-                                if (item.Name.ToString() == StationName) {
+                                if (item.Name == StationName) {
                                     if (m_fEnableDiag) {
                                         MessageBox.Show(ExportPath, "Export Path:");
                                     }
@@ -249,7 +249,7 @@ namespace handletiav14 {
                         else {
                             ISoftwareContainer myIsoftwarecontainer = item.GetService<ISoftwareContainer>();
                             if (myIsoftwarecontainer != null) {
-                                if (item.Name.ToString() == StationName) {
+                                if (item.Name == StationName) {
                                     OpennessHelper.CompileObject(myIsoftwarecontainer.Software);
                                     return 0;
                                 }
@@ -343,7 +343,7 @@ namespace handletiav14 {
                     e.Result = ConfirmationResult.Yes;
                     e.IsHandled = true;
                 }
-                else if (e.Choices == (ConfirmationChoices.OK)) {
+                else if (e.Choices == ConfirmationChoices.OK) {
                     e.Result = ConfirmationResult.OK;
                     e.IsHandled = true;
                 }

@@ -1217,7 +1217,7 @@ namespace handletiav14
                     {
                         actElement.varname = actElement.varname.Replace('%', '_');
                     }
-                        actElement.datatype = node.Attributes["Datatype"].Value;
+                    actElement.datatype = node.Attributes["Datatype"].Value;
                     if (actElement.datatype == "Struct")
                     {
                         fStartStruct = true;
@@ -1320,9 +1320,9 @@ namespace handletiav14
                     // Temp, Constant and Return sections, and sections without members, are
                     // excluded, so only the remaining sections take up offsets.
                     if ((section.Name == "Section") && (section.HasChildNodes) &&
-                        (!section.Attributes["Name"].Value.Equals(("Temp"))) &&
-                        (!section.Attributes["Name"].Value.Equals(("Constant"))) &&
-                        (!section.Attributes["Name"].Value.Equals(("Return"))))
+                        (!section.Attributes["Name"].Value.Equals("Temp")) &&
+                        (!section.Attributes["Name"].Value.Equals("Constant")) &&
+                        (!section.Attributes["Name"].Value.Equals("Return")))
                     {
                         iCount++;
                         s7element actElement = new s7element();
@@ -1412,7 +1412,7 @@ namespace handletiav14
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return 0;
             }
@@ -1489,9 +1489,9 @@ namespace handletiav14
                 foreach (XmlNode section in childNodes)
                 {
                     if ((section.Name == "Section") && (section.HasChildNodes) &&
-                        (!section.Attributes["Name"].Value.Equals(("Temp"))) &&
-                        (!section.Attributes["Name"].Value.Equals(("Constant"))) &&
-                        (!section.Attributes["Name"].Value.Equals(("Return"))))
+                        (!section.Attributes["Name"].Value.Equals("Temp")) &&
+                        (!section.Attributes["Name"].Value.Equals("Constant")) &&
+                        (!section.Attributes["Name"].Value.Equals("Return")))
                     {
                         iCount++;
                         s7element actElement = new s7element();
@@ -1807,7 +1807,7 @@ namespace handletiav14
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return 0;
             }
@@ -2806,7 +2806,7 @@ namespace handletiav14
                 offset = newoffs - saveoffs;
                 return offset;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Returns 0 for this level; a nesting caller then treats the member as zero
                 // length.
@@ -2827,7 +2827,7 @@ namespace handletiav14
             bool fResolved = false;
             int loopCount = m_s7typelist.Count;
 
-          m_unresolvableTypes = "";
+            m_unresolvableTypes = "";
 
             if (loopCount == 0)
             {
@@ -3456,7 +3456,7 @@ namespace handletiav14
                             {
                                 // "String [10]" written with a space is normalized to "String[10]"
                                 // before upper-casing.
-                                return sDatatype.Replace("String [", "String[").ToUpper(); ;
+                                return sDatatype.Replace("String [", "String[").ToUpper();
                             }
                             else
                             {
@@ -3803,7 +3803,7 @@ namespace handletiav14
 
                 xmlresult += "</plctags>";
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 xmlresult = "";
             }
